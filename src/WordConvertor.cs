@@ -503,11 +503,11 @@ namespace PDFCoreHelper
                 {
                     return false;
                 }
-                // AddNewPart throws if the id is already used, and the catch then returns false.
-                ImagePart img = m_mainDoc.AddNewPart<ImagePart>(content_type, image_relation_id);
                 // Convert.FromBase64String throws on null or malformed input. The catch turns that
                 // into false.
                 System.IO.Stream imgStream = GetBinaryDataStream(base64string);
+                // AddNewPart throws if the id is already used, and the catch then returns false.
+                ImagePart img = m_mainDoc.AddNewPart<ImagePart>(content_type, image_relation_id);
                 img.FeedData(imgStream);
                 imgStream.Close();
                 Run r1 = new Run();                
@@ -610,8 +610,8 @@ namespace PDFCoreHelper
                 {
                     return false;
                 }
-                ImagePart img = m_mainDoc.AddNewPart<ImagePart>(content_type, image_relation_id);
                 System.IO.Stream imgStream = GetBinaryDataStream(base64string);
+                ImagePart img = m_mainDoc.AddNewPart<ImagePart>(content_type, image_relation_id);
                 img.FeedData(imgStream);
                 imgStream.Close();
                 Run r = new Run();

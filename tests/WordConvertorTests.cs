@@ -153,6 +153,19 @@ namespace PDFCoreHelper.Tests
         }
 
         [Fact]
+        public void BadBase64LeavesNoPartBehindForLaterImages()
+        {
+            using WordprocessingDocument doc = Build(w =>
+            {
+                Assert.True(w.SetPageSize(600, 800));
+                Assert.False(w.AddParaImage("!!notbase64", 1, 100, 200, 200, 100, 0));
+                Assert.True(w.AddParaImage(Png, 1, 100, 200, 200, 100, 0));
+                Assert.True(w.AddRunImage(Png, 1, 100, 200, 200, 100));
+            });
+            Assert.Equal(2, doc.MainDocumentPart.ImageParts.Count());
+        }
+
+        [Fact]
         public void MistakesReturnFalse()
         {
             WordConvertor word = new WordConvertor();
