@@ -90,6 +90,8 @@ namespace PDFCoreHelper
                 // turn.
                 m_nImageIndex = 1;
                 m_lastParagraph = null;
+                m_pageWidth = 0;
+                m_pageHeight = 0;
                 m_document = new Document();
                 m_body = new Body();
                 m_wpDoc = WordprocessingDocument.Create(fileName, WordprocessingDocumentType.Document);

@@ -166,6 +166,22 @@ namespace PDFCoreHelper.Tests
         }
 
         [Fact]
+        public void InitResetsThePageSizeOfThePreviousDocument()
+        {
+            WordConvertor word = new WordConvertor();
+            Assert.True(word.Init(NewPath()));
+            Assert.True(word.SetPageSize(600, 800));
+            Assert.True(word.Save());
+            string second = NewPath();
+            Assert.True(word.Init(second));
+            Assert.True(word.Save());
+            using WordprocessingDocument doc = WordprocessingDocument.Open(second, false);
+            PageSize size = BodyOf(doc).Descendants<PageSize>().Single();
+            Assert.Equal(10320u, size.Width.Value);
+            Assert.Equal(14560u, size.Height.Value);
+        }
+
+        [Fact]
         public void MistakesReturnFalse()
         {
             WordConvertor word = new WordConvertor();
