@@ -4,6 +4,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using System.IO;
+using System.Globalization;
 using Convert = System.Convert;
 using A = DocumentFormat.OpenXml.Drawing;
 using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
@@ -234,13 +235,13 @@ namespace PDFCoreHelper
                 ParagraphStyleId paraS = new ParagraphStyleId() { Val = "Normal" };
                 // The frame anchors the paragraph absolutely, independent of the paragraphs before
                 // it.
-                FrameProperties f1 = new FrameProperties() { Width = p_ww.ToString(), X = p_xx.ToString(), Y = p_yy.ToString() };
+                FrameProperties f1 = new FrameProperties() { Width = p_ww.ToString("F0", CultureInfo.InvariantCulture), X = p_xx.ToString("F0", CultureInfo.InvariantCulture), Y = p_yy.ToString("F0", CultureInfo.InvariantCulture) };
                 WidowControl w1 = new WidowControl() { Val = false };
                 AutoSpaceDE a1 = new AutoSpaceDE() { Val = false };
                 AutoSpaceDN a2 = new AutoSpaceDN() { Val = false };
                 //单倍行距
                 SpacingBetweenLines p_space = new SpacingBetweenLines()
-                { Before = "0", After = "0", Line = p_line.ToString(), LineRule = LineSpacingRuleValues.Exact };
+                { Before = "0", After = "0", Line = p_line.ToString("F0", CultureInfo.InvariantCulture), LineRule = LineSpacingRuleValues.Exact };
                 //缩进
                 Indentation i1 = new Indentation() { Left = "0", Right = "0", FirstLine = "0" };
                 //左对齐
@@ -256,7 +257,7 @@ namespace PDFCoreHelper
                 Color c1 = new Color() { Val = textcolor };
                 Spacing sp1 = new Spacing() { Val = 0 };
                 float f_size = fontsize_to_word(textSize);
-                FontSize fs1 = new FontSize() { Val = f_size.ToString() };
+                FontSize fs1 = new FontSize() { Val = f_size.ToString("F0", CultureInfo.InvariantCulture) };
                 pR1.Append(fo1);
                 pR1.Append(c1);
                 pR1.Append(sp1);             
@@ -281,7 +282,7 @@ namespace PDFCoreHelper
                 Color c2 = new Color() { Val = textcolor };
                 Spacing sp2 = new Spacing() { Val = 0 };
 
-                FontSize fs2 = new FontSize() { Val = f_size.ToString() };
+                FontSize fs2 = new FontSize() { Val = f_size.ToString("F0", CultureInfo.InvariantCulture) };
                 // Bold and italic are always written with an explicit value, so false switches off
                 // any inherited styling.
                 Bold bb = new Bold() { Val = isbold == 1 ? true : false };
@@ -351,9 +352,9 @@ namespace PDFCoreHelper
                 AutoSpaceDN a2 = new AutoSpaceDN() { Val = false };
                 //单倍行距
                 SpacingBetweenLines p_space = new SpacingBetweenLines()
-                { Before = p_yy.ToString(), After = "0", Line = p_line.ToString(), LineRule = LineSpacingRuleValues.Exact };
+                { Before = p_yy.ToString("F0", CultureInfo.InvariantCulture), After = "0", Line = p_line.ToString("F0", CultureInfo.InvariantCulture), LineRule = LineSpacingRuleValues.Exact };
                 //缩进
-                Indentation i1 = new Indentation() { Left = p_xx.ToString(), Right = "0", FirstLine = "0" };
+                Indentation i1 = new Indentation() { Left = p_xx.ToString("F0", CultureInfo.InvariantCulture), Right = "0", FirstLine = "0" };
                 //左对齐
                 Justification jj1 = new Justification() {  Val = JustificationValues.Left };
                 ParagraphMarkRunProperties pR1 = new ParagraphMarkRunProperties();
@@ -361,7 +362,7 @@ namespace PDFCoreHelper
                 Color c1 = new Color() { Val = textcolor };
                 Spacing sp1 = new Spacing() { Val = 0 };
                 float f_size = fontsize_to_word(textSize);
-                FontSize fs1 = new FontSize() { Val = f_size.ToString() };
+                FontSize fs1 = new FontSize() { Val = f_size.ToString("F0", CultureInfo.InvariantCulture) };
                 pR1.Append(fo1);
                 pR1.Append(c1);
                 pR1.Append(sp1);
@@ -383,7 +384,7 @@ namespace PDFCoreHelper
                 Color c2 = new Color() { Val = textcolor };
                 Spacing sp2 = new Spacing() { Val = 0 };
 
-                FontSize fs2 = new FontSize() { Val = f_size.ToString() };
+                FontSize fs2 = new FontSize() { Val = f_size.ToString("F0", CultureInfo.InvariantCulture) };
                 Bold bb = new Bold() { Val = isbold == 1 ? true : false };
                 Italic it = new Italic() { Val = isitalic == 1 ? true : false };
 
@@ -441,7 +442,7 @@ namespace PDFCoreHelper
                 Color c = new Color() { Val = textcolor };
                 Spacing sp = new Spacing() { Val = 0 };
                 float f_size = fontsize_to_word(textSize);
-                FontSize fs = new FontSize() { Val = f_size.ToString() };
+                FontSize fs = new FontSize() { Val = f_size.ToString("F0", CultureInfo.InvariantCulture) };
                 Bold bb = new Bold() { Val = isbold == 1 ? true:false  };
                 Italic it = new Italic() { Val = isitalic == 1 ? true : false };
                 rp.Append(f);
@@ -520,21 +521,23 @@ namespace PDFCoreHelper
                 float p_width = width;
                 float p_height = height;
                 // Size is limited to the page size known at the time of this call, compared in
-                // twentieths of a point. For example, width 600 against a page of 10320 becomes
-                // 516. SetPageSize should therefore be called before adding images.
-                if (pixel_to_word(p_width,72) > m_pageWidth)
+                // twentieths of a point. Before SetPageSize that is the default page Save writes.
+                // For example, width 600 against a page of 10320 becomes 516.
+                int pageWidth = m_pageWidth == 0 ? 10320 : m_pageWidth;
+                int pageHeight = m_pageHeight == 0 ? 14560 : m_pageHeight;
+                if (pixel_to_word(p_width,72) > pageWidth)
                 {
-                    p_width = word_to_pixel(m_pageWidth,72);
+                    p_width = word_to_pixel(pageWidth,72);
                 }
-                if (pixel_to_word(p_height, 72) > m_pageHeight)
+                if (pixel_to_word(p_height, 72) > pageHeight)
                 {
-                    p_height = word_to_pixel(m_pageHeight, 72);
+                    p_height = word_to_pixel(pageHeight, 72);
                 }
                 float p_xx = p_width;
                 float p_yy = p_height;
                 // Negative z-index puts the image behind the text. VML measures rotation in
                 // 1/65536 of a degree, so 90 is written as 5898240f.
-                string image_style = string.Format("position:absolute;margin-left:{0:F2}pt;margin-top:{1:F2}pt;z-index:-3;width:{2:F2}pt;height:{3:F2}pt;mso-position-horizontal:absolute;mso-position-horizontal-relative:page;mso-position-vertical:absolute;mso-position-vertical-relative:page;rotation:{4:F2}f;",                    
+                string image_style = string.Format(CultureInfo.InvariantCulture, "position:absolute;margin-left:{0:F2}pt;margin-top:{1:F2}pt;z-index:-3;width:{2:F2}pt;height:{3:F2}pt;mso-position-horizontal:absolute;mso-position-horizontal-relative:page;mso-position-vertical:absolute;mso-position-vertical-relative:page;rotation:{4:F2}f;",                    
                      marginLeft, marginTop,p_xx, p_yy,rotation*65536);
                 // The type refers to the standard VML picture shape type, _x0000_t75.
                 DocumentFormat.OpenXml.Vml.Shape shape1 = new DocumentFormat.OpenXml.Vml.Shape() { Id = "_x0000" + m_nImageIndex.ToString(), Style = image_style, Type = "#_x0000_t75" };
@@ -623,7 +626,7 @@ namespace PDFCoreHelper
                 Picture picture = new Picture();
                 float p_width = (width);
                 float p_height = (heigh);
-                string image_style = string.Format("position:absolute;margin-left:{0:F2}pt;margin-top:{1:F2}pt;z-index:-3;width:{2:F2}pt;height:{3:F2}pt;mso-position-horizontal:absolute;mso-position-horizontal-relative:page;mso-position-vertical:absolute;mso-position-vertical-relative:page",
+                string image_style = string.Format(CultureInfo.InvariantCulture, "position:absolute;margin-left:{0:F2}pt;margin-top:{1:F2}pt;z-index:-3;width:{2:F2}pt;height:{3:F2}pt;mso-position-horizontal:absolute;mso-position-horizontal-relative:page;mso-position-vertical:absolute;mso-position-vertical-relative:page",
              marginLeft, marginTop, p_width, p_height);
                 DocumentFormat.OpenXml.Vml.Shape shape = new DocumentFormat.OpenXml.Vml.Shape() { Id = "_x0000" + m_nImageIndex.ToString(), Style = image_style, Type = "#_x0000_t75"};
                 shape.AddNamespaceDeclaration("v", "urn:schemas-microsoft-com:vml");

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using DocumentFormat.OpenXml;
@@ -34,6 +35,23 @@ namespace PDFCoreHelper.Tests
         static Body BodyOf(WordprocessingDocument doc)
         {
             return doc.MainDocumentPart.Document.Body;
+        }
+
+        // Build under a culture that writes decimals with a comma.
+        static WordprocessingDocument BuildWithCommaDecimals(Action<WordConvertor> calls)
+        {
+            CultureInfo before = CultureInfo.CurrentCulture;
+            CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture = comma;
+            try
+            {
+                return Build(calls);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
         }
 
         [Fact]
@@ -86,6 +104,13 @@ namespace PDFCoreHelper.Tests
             Assert.True(props.Bold.Val.Value);
             Assert.False(props.Italic.Val.Value);
             Assert.Equal(UnderlineValues.Single, props.Underline.Val.Value);
+
+            // Fractional measures are written as whole numbers, whatever the culture.
+            using WordprocessingDocument fractional = BuildWithCommaDecimals(w => Assert.True(w.AddParaTextForLayout("Title", 10.25f, "Arial", "000000", 100.5f, 10.33f, 5, 0, 0, 0, 12.3f)));
+            para = BodyOf(fractional).Elements<Paragraph>().Single();
+            Assert.Equal("207", para.ParagraphProperties.FrameProperties.X.Value);
+            Assert.Equal("246", para.ParagraphProperties.SpacingBetweenLines.Line.Value);
+            Assert.Equal("20", para.Elements<Run>().Single().RunProperties.FontSize.Val.Value);
         }
 
         [Fact]
@@ -128,6 +153,11 @@ namespace PDFCoreHelper.Tests
             Assert.Equal(doc.MainDocumentPart.GetIdOfPart(part), shape.GetFirstChild<Vml.ImageData>().RelationshipId.Value);
             Assert.Contains("width:600.00pt;height:100.00pt;", shape.Style.Value);
             Assert.Contains("rotation:5898240.00f;", shape.Style.Value);
+
+            // Without SetPageSize the limit is the default page, and the style keeps decimal points.
+            using WordprocessingDocument unsized = BuildWithCommaDecimals(w => Assert.True(w.AddParaImage(Png, 1, 10.5f, 20, 200, 100, 0)));
+            shape = BodyOf(unsized).Descendants<Vml.Shape>().Single();
+            Assert.Contains("margin-left:10.50pt;margin-top:20.00pt;z-index:-3;width:200.00pt;height:100.00pt;", shape.Style.Value);
         }
 
         [Fact]
