@@ -81,6 +81,8 @@ namespace PDFCoreHelper
         {
             try
             {
+                // A previous document that was not saved is closed, so its file is not left open.
+                m_wpDoc?.Dispose();
                 // Any existing file at this path is removed before the package is created in its
                 // place.
                 if (File.Exists(fileName))
