@@ -530,12 +530,10 @@ namespace PDFCoreHelper
                 {
                     p_height = word_to_pixel(pageHeight, 72);
                 }
-                float p_xx = p_width;
-                float p_yy = p_height;
                 // Negative z-index puts the image behind the text. VML measures rotation in
                 // 1/65536 of a degree, so 90 is written as 5898240f.
                 string image_style = string.Format(CultureInfo.InvariantCulture, "position:absolute;margin-left:{0:F2}pt;margin-top:{1:F2}pt;z-index:-3;width:{2:F2}pt;height:{3:F2}pt;mso-position-horizontal:absolute;mso-position-horizontal-relative:page;mso-position-vertical:absolute;mso-position-vertical-relative:page;rotation:{4:F2}f;",                    
-                     marginLeft, marginTop,p_xx, p_yy,rotation*65536);
+                     marginLeft, marginTop,p_width, p_height,rotation*65536);
                 // The type refers to the standard VML picture shape type, _x0000_t75.
                 DocumentFormat.OpenXml.Vml.Shape shape1 = new DocumentFormat.OpenXml.Vml.Shape() { Id = "_x0000" + m_nImageIndex.ToString(), Style = image_style, Type = "#_x0000_t75" };
                 shape1.AddNamespaceDeclaration("v", "urn:schemas-microsoft-com:vml");
@@ -621,10 +619,8 @@ namespace PDFCoreHelper
                 NoProof noProof1 = new NoProof() { Val = true };
                 runProperties.Append(noProof1);
                 Picture picture = new Picture();
-                float p_width = (width);
-                float p_height = (heigh);
                 string image_style = string.Format(CultureInfo.InvariantCulture, "position:absolute;margin-left:{0:F2}pt;margin-top:{1:F2}pt;z-index:-3;width:{2:F2}pt;height:{3:F2}pt;mso-position-horizontal:absolute;mso-position-horizontal-relative:page;mso-position-vertical:absolute;mso-position-vertical-relative:page",
-             marginLeft, marginTop, p_width, p_height);
+             marginLeft, marginTop, width, heigh);
                 DocumentFormat.OpenXml.Vml.Shape shape = new DocumentFormat.OpenXml.Vml.Shape() { Id = "_x0000" + m_nImageIndex.ToString(), Style = image_style, Type = "#_x0000_t75"};
                 shape.AddNamespaceDeclaration("v", "urn:schemas-microsoft-com:vml");
                 DocumentFormat.OpenXml.Vml.ImageData imageData = new DocumentFormat.OpenXml.Vml.ImageData();
