@@ -125,7 +125,7 @@ namespace PDFCoreHelper
                 PageSize pageSize = new PageSize(){ Width=width,Height=height};
                 // All margins are zero, so the frame positions and image margins measure from the
                 // page edge.
-                PageMargin pageMargin = new PageMargin() { Top = 0, Right = (UInt32Value)0U, Bottom = 0, Left =(UInt32Value)0U, Header = (UInt32Value)0U, Footer = (UInt32Value)0U, Gutter = (UInt32Value)0U };
+                PageMargin pageMargin = new PageMargin() { Top = 0, Right = 0U, Bottom = 0, Left =0U, Header = 0U, Footer = 0U, Gutter = 0U };
                 PageNumberType pageNumberType1 = new PageNumberType() { Start = 1 };
                 Columns columns1 = new Columns() { Space = "0", Separator = false };
                 DocGrid docGrid = new DocGrid() { LinePitch = 1 };
